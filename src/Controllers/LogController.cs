@@ -89,9 +89,9 @@ namespace CncWebApi.Controllers
             [FromUri] DateTime? endDate = null,
             [FromUri] string keyword = null)
         {
-            // The filter parameters are accepted but unused; this endpoint always answers with
-            // failure code 40001. The same code means "not installed" in StartCollector.
-            return Ok(ApiResponse<object>.Fail(40001, "导出功能尚未实现"));
+            // The rows the adjustment log selects with the same filters, all in one page.
+            var result = _adjustmentRepository.GetList(targetTable, startDate, endDate, keyword, 1, int.MaxValue);
+            return Ok(ApiResponse<object>.Success(new { list = result.Items }));
         }
     }
 }

@@ -85,7 +85,9 @@ namespace CncWebApi.Controllers
             DateTime? endDate = null,
             int? workshopId = null)
         {
-            return Ok(ApiResponse<object>.Fail(40001, "导出功能尚未实现"));
+            // The rows the daily list selects with the same filters, all in one page.
+            var result = _productionService.GetList(new ProductionQuery { StartDate = startDate, EndDate = endDate, WorkshopId = workshopId, PageSize = int.MaxValue });
+            return Ok(ApiResponse<object>.Success(new { list = result.Items }));
         }
 
         #endregion

@@ -50,7 +50,7 @@ namespace CncWebApi.Controllers
         [Route("screen-config/{id:int}")]
         public IHttpActionResult DeleteConfig(int id)
         {
-            _screenService.DeleteFilter(id);
+            _screenService.DeleteConfig(id);
             return Ok(ApiResponse<object>.Success());
         }
 

@@ -1,0 +1,1 @@
+<%@ Application Inherits="CncWebApi.WebApiApplication" Language="C#" %>
