@@ -22,13 +22,14 @@ namespace CncWebApi.Tests
     /// </summary>
     public abstract class Api
     {
+        protected static readonly string RepoRoot = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../..");
         protected readonly HttpClient Client;
         protected string Token;
 
         static Api()
         {
             // The service's own log4net section, so that what it logs lands in the test log database.
-            log4net.Config.XmlConfigurator.Configure(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../src/Web.config")));
+            log4net.Config.XmlConfigurator.Configure(new FileInfo(Path.Combine(RepoRoot, "src/Web.config")));
         }
 
         protected Api()
@@ -36,6 +37,7 @@ namespace CncWebApi.Tests
             foreach (var table in new[] { "Workshop", "Brand", "BrandFieldMapping", "CollectAddress", "Machine", "Worker", "WorkerMachine",
                 "MachineStatus", "Alert", "DailyProduction", "ProductionSegment", "ProductionAdjustment", "ScreenFilter" })
                 Business($"TRUNCATE {table}");
+            Business("DELETE FROM ScreenConfig WHERE ScreenKey <> 'main_screen'");
             foreach (var table in new[] { "CollectRaw", "CollectAnalysis", "CollectCycle", "CollectorHeartbeat", "MachineLatestTag", "SystemLog" })
                 Log($"TRUNCATE {table}");
             var config = new HttpConfiguration();
