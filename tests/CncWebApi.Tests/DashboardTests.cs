@@ -60,6 +60,23 @@ namespace CncWebApi.Tests
         }
 
         [Fact]
+        public void Collector_commands_reach_the_collector_with_the_configured_key()
+        {
+            var collector = System.Diagnostics.Process.Start("python3", System.IO.Path.Combine(RepoRoot, "stubs/collector.py") + " 5800 cnc-collector-local-key");
+            try
+            {
+                System.Threading.Thread.Sleep(1000);
+                Assert.True((bool)Ok(Post("api/admin/collector/refresh"))["message"]["success"]);
+                Assert.Equal("daily summary done", (string)Ok(Post("api/admin/collector/daily-summary"))["message"]["message"]);
+                Assert.False((bool)Ok(Post("api/admin/collector/stop"))["message"]["running"]);
+            }
+            finally
+            {
+                collector.Kill();
+            }
+        }
+
+        [Fact]
         public void Wall_screen_feeds_answer_without_a_token()
         {
             var title = (string)Ok(Get("api/admin/screen-config"))["list"].Single(c => (string)c["screenKey"] == "main_screen")["screenName"];

@@ -45,8 +45,10 @@ namespace CncWebApi.Tests
             Create("api/admin/machine", new { deviceCode = "M-A", collectAddressId = a });
             var page = Ok(Get($"api/admin/collect-address?brandId={brand}&pageSize=1"));
             Assert.Equal((1, "Line A", "B", 1), ((int)page["total"], (string)page["items"][0]["name"], (string)page["items"][0]["brandName"], (int)page["items"][0]["machineCount"]));
+            Ok(Put($"api/admin/collect-address/{b}", new { name = "Line B", url = "http://127.0.0.1:9103", collectInterval = 9 }));
             Ok(Put($"api/admin/collect-address/{b}/toggle"));
-            Assert.Equal((9, 0), ((int)Ok(Get($"api/admin/collect-address/{b}"))["collectInterval"], (int)Ok(Get($"api/admin/collect-address/{b}"))["isEnabled"]));
+            var detail = Ok(Get($"api/admin/collect-address/{b}"));
+            Assert.Equal(("http://127.0.0.1:9103", 9, 0), ((string)detail["url"], (int)detail["collectInterval"], (int)detail["isEnabled"]));
             Assert.Equal("M-A", (string)Ok(Get($"api/admin/collect-address/{a}/machines"))["list"].Single()["deviceCode"]);
 
             var older = Log("INSERT INTO CollectRaw (CollectAddressId, CollectTime, RawJson) VALUES (@a, NOW() - INTERVAL 1 MINUTE, '{\"n\":1}')", new { a });
@@ -100,7 +102,10 @@ namespace CncWebApi.Tests
 
             Ok(Put($"api/admin/machine/{id}/toggle"));
             Assert.Equal(0, (int)Ok(Get($"api/admin/machine/{id}"))["isEnabled"]);
-            Assert.Equal(2, (int)Ok(Post("api/admin/machine/batch-delete", new { ids = new[] { id, second, 999 } }))["successCount"]);
+            Ok(Put($"api/admin/machine/{second}", new { name = "Mill", deviceCode = "DEV-2B" }));
+            Assert.Equal("DEV-2B", (string)Ok(Get($"api/admin/machine/{second}"))["deviceCode"]);
+            Ok(Delete($"api/admin/machine/{second}"));
+            Assert.Equal(1, (int)Ok(Post("api/admin/machine/batch-delete", new { ids = new[] { id, second } }))["successCount"]);
             Fails(40002, Get($"api/admin/machine/{id}"));
         }
 
@@ -122,6 +127,8 @@ namespace CncWebApi.Tests
             Ok(Post($"api/admin/worker/{li}/unbind", new { machineId = m1 }));
             Assert.Equal(2, Ok(Get("api/admin/worker/available-machines"))["items"].Count());
 
+            Ok(Put($"api/admin/worker/{wang}", new { name = "Wang Wu", code = "W08" }));
+            Assert.Equal("Wang Wu", (string)Ok(Get($"api/admin/worker/{wang}"))["name"]);
             Ok(Put($"api/admin/worker/{wang}/toggle"));
             Assert.Equal(li, (int)Ok(Get("api/admin/worker?isEnabled=1"))["items"].Single()["id"]);
             Assert.Equal(wang, (int)Ok(Get("api/admin/worker?keyword=W08"))["items"].Single()["id"]);
