@@ -56,12 +56,6 @@ namespace CncWebApi.Tests
                 return conn.ExecuteScalar<int>(sql + "; SELECT LAST_INSERT_ID();", param);
         }
 
-        protected static T Scalar<T>(string name, string sql, object param = null)
-        {
-            using (var conn = new MySqlConnection(ConfigurationManager.ConnectionStrings[name].ConnectionString))
-                return conn.ExecuteScalar<T>(sql, param);
-        }
-
         protected HttpResponseMessage Raw(HttpMethod method, string url, object body = null, string token = "")
         {
             var request = new HttpRequestMessage(method, url);

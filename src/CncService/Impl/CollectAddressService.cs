@@ -18,7 +18,6 @@ namespace CncService.Impl
         private readonly BrandRepository _brandRepository;
         private readonly WorkshopRepository _workshopRepository;
         private readonly CollectRawRepository _collectRawRepository;
-        private readonly SysConfigRepository _sysConfigRepository;
 
         public CollectAddressService(CollectAddressRepository collectAddressRepository, MachineRepository machineRepository,
             BrandRepository brandRepository, WorkshopRepository workshopRepository, CollectRawRepository collectRawRepository,
@@ -29,7 +28,6 @@ namespace CncService.Impl
             _brandRepository = brandRepository;
             _workshopRepository = workshopRepository;
             _collectRawRepository = collectRawRepository;
-            _sysConfigRepository = sysConfigRepository;
         }
 
         public PagedResult<CollectAddressListItem> GetList(CollectAddressQuery query) => _collectAddressRepository.GetList(query);

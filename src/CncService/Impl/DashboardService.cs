@@ -15,14 +15,13 @@ namespace CncService.Impl
     public class DashboardService : IDashboardService
     {
         /// <summary>Name of the collector's Windows service.</summary>
-        public const string CollectorServiceName = "CncCollectorService";
+        private const string CollectorServiceName = "CncCollectorService";
 
         /// <summary>A heartbeat older than this means the collector is offline, whatever it last reported.</summary>
         private const int HeartbeatTimeoutSeconds = 120;
 
         private readonly DashboardRepository _dashboardRepository;
         private readonly CollectorHeartbeatRepository _heartbeatRepository;
-        private readonly ISysConfigRepository _sysConfigRepository;
         private readonly WindowsServiceChecker _serviceChecker;
 
         public DashboardService(DashboardRepository dashboardRepository, CollectorHeartbeatRepository heartbeatRepository,
@@ -30,7 +29,6 @@ namespace CncService.Impl
         {
             _dashboardRepository = dashboardRepository;
             _heartbeatRepository = heartbeatRepository;
-            _sysConfigRepository = sysConfigRepository;
             _serviceChecker = serviceChecker;
         }
 

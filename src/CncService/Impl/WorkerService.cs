@@ -14,7 +14,6 @@ namespace CncService.Impl
         private readonly WorkerRepository _workerRepository;
         private readonly WorkerMachineRepository _workerMachineRepository;
         private readonly MachineRepository _machineRepository;
-        private readonly SysConfigRepository _sysConfigRepository;
 
         public WorkerService(WorkerRepository workerRepository, WorkerMachineRepository workerMachineRepository,
             MachineRepository machineRepository, SysConfigRepository sysConfigRepository)
@@ -22,7 +21,6 @@ namespace CncService.Impl
             _workerRepository = workerRepository;
             _workerMachineRepository = workerMachineRepository;
             _machineRepository = machineRepository;
-            _sysConfigRepository = sysConfigRepository;
         }
 
         public PagedResult<WorkerListItem> GetList(WorkerQuery query) => _workerRepository.GetList(query);
