@@ -35,16 +35,14 @@ class H(BaseHTTPRequestHandler):
         self.send_header("Content-Type", "application/json")
         self.send_header("Content-Length", str(len(b)))
         self.end_headers(); self.wfile.write(b)
-    def do_GET(self): self.go(False)
-    def do_POST(self): self.go(True)
-    def go(self, post):
+    def do_POST(self):
         n = int(self.headers.get("Content-Length") or 0)
         if n: self.rfile.read(n)
         if self.headers.get("X-Api-Key") != KEY:
             return self.send(401, {"success": False, "message": "invalid api key"})
         p = self.path.split("?")[0]
         f = ROUTES.get(p[len("/api/collector/"):]) if p.startswith("/api/collector/") else None
-        if not f or not post: return self.send(404, {"success": False, "message": "not found"})
+        if not f: return self.send(404, {"success": False, "message": "not found"})
         with L: r = dict(success=True, message=f(), **S)
         self.send(200, r)
 

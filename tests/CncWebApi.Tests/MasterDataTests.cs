@@ -85,6 +85,8 @@ namespace CncWebApi.Tests
             Assert.Equal(second, (int)Ok(Get("api/admin/machine?keyword=DEV-2"))["items"].Single()["id"]);
 
             Assert.Equal("offline", (string)Ok(Get($"api/admin/machine/{id}/status"))["status"]);
+            Business("INSERT INTO MachineStatus (MachineId, Status, UpdatedAt) VALUES (@id, 'idle', NOW())", new { id });
+            Assert.Equal("idle", (string)Ok(Get($"api/admin/machine/{id}/status"))["status"]);
             Log("INSERT INTO MachineLatestTag (DeviceCode, TagName, TagValue, UpdatedAt) VALUES ('DEV-1', 'Status', 'running', NOW()), ('DEV-1', 'PartCount', '42', NOW()), ('DEV-2', 'Status', 'alarm', NOW())");
             var status = Ok(Get($"api/admin/machine/{id}/status"));
             Assert.Equal(("running", "42"), ((string)status["status"], (string)status["partCount"]));

@@ -39,18 +39,6 @@ namespace CncModels.Entity
         public string SourceField { get; set; }
     }
 
-    public class CollectAddress
-    {
-        public int Id { get; set; }
-        public string Name { get; set; }
-        public string Url { get; set; }
-        public int? BrandId { get; set; }
-        public int? WorkshopId { get; set; }
-        public int CollectInterval { get; set; }
-        public int IsEnabled { get; set; }
-        public string Description { get; set; }
-    }
-
     public class Machine
     {
         public int Id { get; set; }

@@ -73,7 +73,7 @@ namespace CncService.Impl
                 throw NotFound();
         }
 
-        /// <summary>Live status from the latest tags the collector left for the device; "offline" without any.</summary>
+        /// <summary>Live status from the latest tags the collector left for the device; without a Status tag, the machine's current state.</summary>
         public MachineStatusResponse GetStatus(int id)
         {
             var machine = Get(id);
@@ -83,7 +83,7 @@ namespace CncService.Impl
             {
                 MachineId = id,
                 DeviceCode = machine.DeviceCode,
-                Status = Tag("Status") ?? "offline",
+                Status = Tag("Status") ?? machine.Status,
                 ProgramName = Tag("ProgramName"),
                 PartCount = Tag("PartCount"),
                 AlarmCode = Tag("AlarmCode"),
