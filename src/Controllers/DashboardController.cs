@@ -246,8 +246,10 @@ namespace CncWebApi.Controllers
                 var response = _httpClient.SendAsync(request).Result;
                 var content = response.Content.ReadAsStringAsync().Result;
 
-                // Success is reported whatever HTTP status the collector returned; its body is
-                // parsed as JSON and echoed back as the message.
+                // A status other than 2xx (a refused key, a failed command) is a failure with the
+                // collector's answer; otherwise its body is parsed as JSON and echoed back as the message.
+                if (!response.IsSuccessStatusCode)
+                    return Ok(ApiResponse<object>.Fail(50001, $"采集服务返回错误({(int)response.StatusCode}): {content}"));
                 return Ok(ApiResponse<object>.Success(new
                 {
                     success = true,
@@ -257,7 +259,7 @@ namespace CncWebApi.Controllers
             catch (Exception ex)
             {
                 // Every failure comes back as HTTP 200 with code 50001. This includes a non-JSON
-                // collector body, which makes DeserializeObject throw.
+                // collector body on success, which makes DeserializeObject throw.
                 return Ok(ApiResponse<object>.Fail(50001, "采集服务连接失败: " + ex.Message));
             }
         }

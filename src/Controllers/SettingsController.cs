@@ -86,6 +86,12 @@ namespace CncWebApi.Controllers
                 throw new BusinessException(40002, "密码配置未找到");
             }
 
+            // 先校验原密码
+            if (!BCrypt.Net.BCrypt.Verify(request.OldPassword ?? "", passwordConfig.ConfigValue))
+            {
+                throw new BusinessException(40001, "原密码错误");
+            }
+
             // 更新密码哈希
             _sysConfigRepository.UpdateValue(passwordConfig.Id, newPasswordHash);
 

@@ -258,6 +258,8 @@ namespace CncWebApi.Controllers
             {
                 var response = _httpClient.GetAsync($"{_gatewayUrl}{path}").Result;
                 var content = response.Content.ReadAsStringAsync().Result;
+                if (!response.IsSuccessStatusCode)
+                    return Ok(ApiResponse<object>.Fail(50001, $"模拟器返回错误({(int)response.StatusCode}): {content}"));
                 var result = JsonConvert.DeserializeObject(content);
                 return Ok(ApiResponse<object>.Success(result));
             }
@@ -276,6 +278,8 @@ namespace CncWebApi.Controllers
                 var request = new HttpRequestMessage(HttpMethod.Post, $"{_gatewayUrl}{path}") { Content = content };
                 var response = _httpClient.SendAsync(request).Result;
                 var responseContent = response.Content.ReadAsStringAsync().Result;
+                if (!response.IsSuccessStatusCode)
+                    return Ok(ApiResponse<object>.Fail(50001, $"模拟器返回错误({(int)response.StatusCode}): {responseContent}"));
                 var result = JsonConvert.DeserializeObject(responseContent);
                 return Ok(ApiResponse<object>.Success(result));
             }
@@ -291,6 +295,8 @@ namespace CncWebApi.Controllers
             {
                 var response = _httpClient.GetAsync($"http://localhost:{port}{path}").Result;
                 var content = response.Content.ReadAsStringAsync().Result;
+                if (!response.IsSuccessStatusCode)
+                    return Ok(ApiResponse<object>.Fail(50001, $"模拟地址(端口{port})返回错误({(int)response.StatusCode}): {content}"));
                 var result = JsonConvert.DeserializeObject(content);
                 return Ok(ApiResponse<object>.Success(result));
             }
@@ -309,6 +315,8 @@ namespace CncWebApi.Controllers
                 var request = new HttpRequestMessage(HttpMethod.Post, $"http://localhost:{port}{path}") { Content = content };
                 var response = _httpClient.SendAsync(request).Result;
                 var responseContent = response.Content.ReadAsStringAsync().Result;
+                if (!response.IsSuccessStatusCode)
+                    return Ok(ApiResponse<object>.Fail(50001, $"模拟地址(端口{port})返回错误({(int)response.StatusCode}): {responseContent}"));
                 var result = JsonConvert.DeserializeObject(responseContent);
                 return Ok(ApiResponse<object>.Success(result));
             }

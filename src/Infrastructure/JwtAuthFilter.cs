@@ -55,11 +55,11 @@ namespace CncWebApi.Infrastructure
                 {
                     var signatureInput = $"{parts[0]}.{parts[1]}";
                     // The signature is recomputed over header and payload text exactly as
-                    // received, re-encoded as base64url without padding, so the comparison is an
-                    // exact string match.
+                    // received, re-encoded as base64url without padding, and compared in constant
+                    // time, so the time taken tells nothing of how much of it matched.
                     var expectedSignature = Base64UrlEncode(hmac.ComputeHash(Encoding.UTF8.GetBytes(signatureInput)));
 
-                    if (!string.Equals(expectedSignature, parts[2], StringComparison.Ordinal))
+                    if (!FixedTimeEquals(expectedSignature, parts[2]))
                     {
                         Reject(actionContext, "Token签名无效");
                         return;
@@ -97,6 +97,14 @@ namespace CncWebApi.Infrastructure
         {
             var response = ApiResponse<object>.Fail(40101, message);
             actionContext.Response = actionContext.Request.CreateResponse(HttpStatusCode.OK, response);
+        }
+
+        private static bool FixedTimeEquals(string a, string b)
+        {
+            var diff = a.Length ^ b.Length;
+            for (var i = 0; i < a.Length && i < b.Length; i++)
+                diff |= a[i] ^ b[i];
+            return diff == 0;
         }
 
         private static string Base64UrlEncode(byte[] input)

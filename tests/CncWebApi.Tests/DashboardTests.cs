@@ -60,7 +60,7 @@ namespace CncWebApi.Tests
         }
 
         [Fact]
-        public void Collector_commands_reach_the_collector_with_the_configured_key()
+        public void Collector_commands_reach_the_collector_and_a_refusal_fails()
         {
             var collector = System.Diagnostics.Process.Start("python3", System.IO.Path.Combine(RepoRoot, "stubs/collector.py") + " 5800 cnc-collector-local-key");
             try
@@ -69,9 +69,12 @@ namespace CncWebApi.Tests
                 Assert.True((bool)Ok(Post("api/admin/collector/refresh"))["message"]["success"]);
                 Assert.Equal("daily summary done", (string)Ok(Post("api/admin/collector/daily-summary"))["message"]["message"]);
                 Assert.False((bool)Ok(Post("api/admin/collector/stop"))["message"]["running"]);
+                Business("UPDATE SysConfig SET ConfigValue = 'stale-key' WHERE ConfigKey = 'collector_api_key'");
+                Fails(50001, Post("api/admin/collector/refresh"));
             }
             finally
             {
+                Business("UPDATE SysConfig SET ConfigValue = 'cnc-collector-local-key' WHERE ConfigKey = 'collector_api_key'");
                 collector.Kill();
             }
         }

@@ -36,17 +36,18 @@ namespace CncWebApi.Tests
         }
 
         [Fact]
-        public void Changed_password_works_at_next_login_and_old_one_does_not()
+        public void Changed_password_needs_the_old_one_and_works_at_next_login()
         {
             try
             {
-                Ok(Post("api/admin/change-password", new { newPassword = "n3w-Pass" }));
+                Fails(40001, Post("api/admin/change-password", new { oldPassword = "wrong", newPassword = "n3w-Pass" }));
+                Ok(Post("api/admin/change-password", new { oldPassword = "admin123", newPassword = "n3w-Pass" }));
                 Fails(40001, Login("admin123"));
                 Token = (string)Ok(Login("n3w-Pass"))["token"];
             }
             finally
             {
-                Ok(Post("api/admin/change-password", new { newPassword = "admin123" }));
+                Ok(Post("api/admin/change-password", new { oldPassword = "n3w-Pass", newPassword = "admin123" }));
             }
         }
 

@@ -16,6 +16,7 @@ namespace CncModels.Dto.Settings
 
     public class ChangePasswordRequest
     {
+        public string OldPassword { get; set; }
         public string NewPassword { get; set; }
     }
 
