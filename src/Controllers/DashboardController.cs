@@ -46,7 +46,9 @@ namespace CncWebApi.Controllers
             var result = _dashboardService.GetSummary();
             return Ok(ApiResponse<DashboardSummaryResponse>.Success(result));
         }
-#region 
+
+        #region 统计图表
+
         [HttpGet]
         [Route("workshop-production")]
         public IHttpActionResult GetWorkshopProduction(
@@ -136,7 +138,7 @@ namespace CncWebApi.Controllers
 
         #endregion
 
-        #region 
+        #region 采集服务控制
 
         /// <summary>
         /// The "~/" prefix bypasses the dashboard RoutePrefix, so these collector routes sit under
