@@ -55,7 +55,7 @@ namespace CncWebApi.Controllers
         public IHttpActionResult BatchResolve([FromBody] BatchResolveRequest request)
         {
             // A body without Ids throws here; the global filter turns that into a 500 response.
-            var ids = request.Ids.Select(i => (long)i).ToList();
+            var ids = request.Ids.ToList();
             var count = _alertService.BatchResolve(ids);
             return Ok(ApiResponse<object>.Success(new { count }));
         }

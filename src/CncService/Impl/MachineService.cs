@@ -88,7 +88,7 @@ namespace CncService.Impl
                 PartCount = Tag("PartCount"),
                 AlarmCode = Tag("AlarmCode"),
                 AlarmMessage = Tag("AlarmMessage"),
-                UpdatedAt = tags.Count == 0 ? (DateTime?)null : tags.Values.Max(t => t.UpdatedAt)
+                UpdatedAt = tags.Count == 0 ? null : tags.Values.Max(t => t.UpdatedAt)
             };
         }
 

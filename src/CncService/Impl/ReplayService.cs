@@ -80,7 +80,7 @@ namespace CncService.Impl
                 var machine = machines.FirstOrDefault(m => m.DeviceCode == device.Key);
                 if (machine == null)
                     continue;
-                var day = new DailyProduction { ProductionDate = date, MachineId = machine.Id, WorkshopId = machine.WorkshopId, WorkerId = workers.TryGetValue(machine.Id, out var w) ? w : (int?)null };
+                var day = new DailyProduction { ProductionDate = date, MachineId = machine.Id, WorkshopId = machine.WorkshopId, WorkerId = workers.TryGetValue(machine.Id, out var w) ? w : null };
                 int? previous = null;
                 ProductionSegment segment = null;
                 foreach (var row in device)
