@@ -30,7 +30,7 @@ namespace CncWebApi.Controllers
         /// 机床列表
         /// </summary>
         /// <param name="query">查询条件</param>
-        /// <returns>分机床列表</returns>
+        /// <returns>分页机床列表</returns>
         [HttpGet]
         [Route("")]
         public IHttpActionResult GetList([FromUri] MachineQuery query)
@@ -50,7 +50,7 @@ namespace CncWebApi.Controllers
         /// 机床详情
         /// </summary>
         /// <param name="id">机床ID</param>
-        /// <returns>机床详续</returns>
+        /// <returns>机床详情</returns>
         [HttpGet]
         [Route("{id:int}")]
         public IHttpActionResult GetById(int id)
