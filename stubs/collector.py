@@ -6,28 +6,28 @@ from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
 PORT = int(sys.argv[1]) if len(sys.argv) > 1 else 5800
 if len(sys.argv) < 3: sys.exit("usage: python3 stubs/collector.py PORT API_KEY")
 KEY = sys.argv[2]
-L = threading.Lock()
-S = {"running": False, "refreshCount": 0, "lastDailySummary": None}
+LOCK = threading.Lock()
+STATE = {"running": False, "refreshCount": 0, "lastDailySummary": None}
 
 def now(): return time.strftime("%Y-%m-%d %H:%M:%S")
 
 def start():
-    if S["running"]: return "already running"
-    S["running"] = True; return "started"
+    if STATE["running"]: return "already running"
+    STATE["running"] = True; return "started"
 
 def stop():
-    if not S["running"]: return "already stopped"
-    S["running"] = False; return "stopped"
+    if not STATE["running"]: return "already stopped"
+    STATE["running"] = False; return "stopped"
 
 def refresh():
-    S["refreshCount"] += 1; return "refreshed"
+    STATE["refreshCount"] += 1; return "refreshed"
 
 def daily():
-    S["lastDailySummary"] = now(); return "daily summary done"
+    STATE["lastDailySummary"] = now(); return "daily summary done"
 
 ROUTES = {"start": start, "stop": stop, "refresh": refresh, "daily-summary": daily}
 
-class H(BaseHTTPRequestHandler):
+class Handler(BaseHTTPRequestHandler):
     def log_message(self, *a): pass
     def send(self, code, obj):
         b = json.dumps(obj).encode()
@@ -43,7 +43,7 @@ class H(BaseHTTPRequestHandler):
         p = self.path.split("?")[0]
         f = ROUTES.get(p[len("/api/collector/"):]) if p.startswith("/api/collector/") else None
         if not f: return self.send(404, {"success": False, "message": "not found"})
-        with L: r = dict(success=True, message=f(), **S)
+        with LOCK: r = dict(success=True, message=f(), **STATE)
         self.send(200, r)
 
-ThreadingHTTPServer(("127.0.0.1", PORT), H).serve_forever()
+ThreadingHTTPServer(("127.0.0.1", PORT), Handler).serve_forever()

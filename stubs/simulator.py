@@ -5,7 +5,7 @@ from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
 
 if len(sys.argv) < 3: sys.exit("usage: python3 stubs/simulator.py GATEWAY_PORT ADDRESS_PORT [ADDRESS_PORT...]")
 GW, PORTS = int(sys.argv[1]), [int(p) for p in sys.argv[2:]]
-L = threading.RLock()
+LOCK = threading.RLock()
 
 def now(): return time.strftime("%Y-%m-%d %H:%M:%S")
 
@@ -16,7 +16,7 @@ def fresh(p):
                 devices=[dev(f"SIM{p}-{i}") for i in (1, 2)], logs=[], events=[], errors=[],
                 stats=dict(ticks=0, events=0, errors=0))
 
-A = {p: fresh(p) for p in PORTS}
+ADDRESSES = {p: fresh(p) for p in PORTS}
 LAST = dict.fromkeys(PORTS, 0)
 
 def add(lst, item): lst.append(dict(time=now(), **item)); del lst[:-200]
@@ -24,8 +24,8 @@ def log(a, msg): add(a["logs"], dict(message=msg))
 def ok(msg=None, **kw): return dict(success=True, **({"message": msg} if msg else {}), **kw)
 def err(code, msg): return code, dict(success=False, message=msg)
 def find(a, c): return next((d for d in a["devices"] if d["deviceCode"] == c), None)
-K = ("port", "name", "running", "interval", "network", "mode")
-def status(a): return {k: a[k] for k in K + ("devices",)}
+FIELDS = ("port", "name", "running", "interval", "network", "mode")
+def status(a): return {k: a[k] for k in FIELDS + ("devices",)}
 
 def stats(a):
     return dict(a["stats"], totalParts=sum(d["partCount"] for d in a["devices"]),
@@ -80,7 +80,7 @@ def rm_dev(a, b):
 def summary(a):
     return ok(**status(a), stats=stats(a), logs=a["logs"][-20:], events=a["events"], errors=a["errors"])
 
-ADDR = {
+ADDRESS_ROUTES = {
     ("GET", "status"): lambda a, b: ok(**status(a)),
     ("POST", "start"): lambda a, b: run(a, True),
     ("POST", "stop"): lambda a, b: run(a, False),
@@ -94,28 +94,28 @@ ADDR = {
     ("GET", "error-log"): lambda a, b: ok(errors=a["errors"]),
 }
 
-def one(b, on):
+def run_one(b, on):
     if "port" not in b: return err(400, "port required")
-    a = next((a for a in A.values() if str(a["port"]) == str(b["port"])), None)
+    a = next((a for a in ADDRESSES.values() if str(a["port"]) == str(b["port"])), None)
     return run(a, on) if a else err(404, "unknown port")
 
 def reload(b):
-    for p in PORTS: A[p] = fresh(p)
+    for p in PORTS: ADDRESSES[p] = fresh(p)
     return ok("reloaded", count=len(PORTS))
 
-GATE = {
-    ("GET", "status"): lambda b: ok(addresses=[dict({k: a[k] for k in K}, deviceCount=len(a["devices"]))
-                                               for a in A.values()]),
+GATEWAY_ROUTES = {
+    ("GET", "status"): lambda b: ok(addresses=[dict({k: a[k] for k in FIELDS}, deviceCount=len(a["devices"]))
+                                               for a in ADDRESSES.values()]),
     ("GET", "db-addresses"): lambda b: ok(addresses=[dict(port=a["port"], name=a["name"], running=a["running"])
-                                                     for a in A.values()]),
-    ("POST", "start-address"): lambda b: one(b, True),
-    ("POST", "stop-address"): lambda b: one(b, False),
-    ("POST", "start-all"): lambda b: ok("all started", count=len([run(a, True) for a in A.values()])),
-    ("POST", "stop-all"): lambda b: ok("all stopped", count=len([run(a, False) for a in A.values()])),
+                                                     for a in ADDRESSES.values()]),
+    ("POST", "start-address"): lambda b: run_one(b, True),
+    ("POST", "stop-address"): lambda b: run_one(b, False),
+    ("POST", "start-all"): lambda b: ok("all started", count=len([run(a, True) for a in ADDRESSES.values()])),
+    ("POST", "stop-all"): lambda b: ok("all stopped", count=len([run(a, False) for a in ADDRESSES.values()])),
     ("POST", "reload-db"): reload,
 }
 
-class H(BaseHTTPRequestHandler):
+class Handler(BaseHTTPRequestHandler):
     def log_message(self, *a): pass
     def do_GET(self): self.go("GET")
     def do_POST(self): self.go("POST")
@@ -126,9 +126,9 @@ class H(BaseHTTPRequestHandler):
         if not isinstance(b, dict): b = {}
         p, pre, port = self.path.split("?")[0], "/admin/api/", self.server.server_address[1]
         key = (m, p[len(pre):] if p.startswith(pre) else None)
-        with L:
-            if port == GW: f = GATE.get(key); r = f and f(b)
-            else: f = ADDR.get(key); r = f and f(A[port], b)
+        with LOCK:
+            if port == GW: f = GATEWAY_ROUTES.get(key); r = f and f(b)
+            else: f = ADDRESS_ROUTES.get(key); r = f and f(ADDRESSES[port], b)
         c, r = r if isinstance(r, tuple) else (200, r) if f else err(404, "not found")
         body = json.dumps(r).encode()
         self.send_response(c)
@@ -139,8 +139,8 @@ class H(BaseHTTPRequestHandler):
 def ticker(p):
     while True:
         time.sleep(0.2)
-        with L:
-            a = A[p]
+        with LOCK:
+            a = ADDRESSES[p]
             if not a["running"] or time.time() - LAST[p] < a["interval"]: continue
             LAST[p] = time.time()
             if a["network"]:
@@ -151,7 +151,7 @@ def ticker(p):
                 a["stats"]["errors"] += 1; add(a["errors"], dict(message="network offline"))
 
 for p in [GW] + PORTS:
-    s = ThreadingHTTPServer(("127.0.0.1", p), H)
+    s = ThreadingHTTPServer(("127.0.0.1", p), Handler)
     threading.Thread(target=s.serve_forever, daemon=True).start()
     if p != GW: threading.Thread(target=ticker, args=(p,), daemon=True).start()
 while True: time.sleep(3600)
